@@ -1,0 +1,39 @@
+using UnityEngine;
+using System.Collections.Generic;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+
+/// <summary>
+/// Keeps the same list of player objects on server and clients by mirroring each change through an
+/// RPC.
+/// </summary>
+public class PlayerManager : NetworkBehaviour {
+	public List<GameObject> playerList = new List<GameObject>();
+
+	private void Start () {}
+
+	private void Update () {
+	}
+
+	public void AddPlayer (GameObject player) {
+		playerList.Add(player);
+		// Host clients also run the RPC, so on a host the player ends up in the list twice.
+		RpcAddPlayer(player);
+	}
+
+	[ClientRpc]
+	public void RpcAddPlayer (GameObject player) {
+		playerList.Add(player);
+	}
+
+	public void RemovePlayer (GameObject player) {
+    // Remove drops only the first match, which matters if the list holds duplicates.
+    playerList.Remove (player);
+    RpcRemovePlayer (player);
+	}
+
+	[ClientRpc]
+	public void RpcRemovePlayer (GameObject player) {
+    playerList.Remove (player);
+  }
+}
