@@ -17,13 +17,15 @@ public class PlayerManager : NetworkBehaviour {
 
 	public void AddPlayer (GameObject player) {
 		playerList.Add(player);
-		// Host clients also run the RPC, so on a host the player ends up in the list twice.
 		RpcAddPlayer(player);
 	}
 
 	[ClientRpc]
 	public void RpcAddPlayer (GameObject player) {
-		playerList.Add(player);
+		// A host is its own client and has added the player already.
+		if (!isServer) {
+			playerList.Add(player);
+		}
 	}
 
 	public void RemovePlayer (GameObject player) {

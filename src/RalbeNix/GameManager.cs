@@ -45,8 +45,8 @@ namespace RalbeNix {
             Transform spawn = GetStartPosition();
             GameObject player = (GameObject)Instantiate(playerPrefab, spawn.position, spawn.rotation);
             Player p = player.GetComponent<Player>();
-            p.NetworkparentNetId = GameObject.Find("Players").GetComponent<NetworkIdentity>().netId;
-            p.NetworkconnectionId = conn.connectionId;
+            p.parentNetId = GameObject.Find("Players").GetComponent<NetworkIdentity>().netId;
+            p.connectionId = conn.connectionId;
 
             NetworkServer.AddPlayerForConnection(conn, player, playerControllerId);
         }

@@ -39,7 +39,7 @@ namespace RalbeNix.HUD
                 clock.SetActive(false);
                 raceLaps.SetActive(true);
             }
-            else if (RaceManager.instance.currentSession != SessionTypes.Race && clock.activeSelf)
+            else if (RaceManager.instance.currentSession != SessionTypes.Race && RaceManager.instance.currentSession != SessionTypes.Qualifying && (clock.activeSelf || raceLaps.activeSelf))
             {
                 clock.SetActive(false);
                 raceLaps.SetActive(false);

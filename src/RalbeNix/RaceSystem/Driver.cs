@@ -164,14 +164,15 @@ namespace RalbeNix.RaceSystem
 
         public void UpdateTiming(List<float> times)
         {
-            // Keeps the given list itself, not a copy. Here lap equals the count and lastLap is
-            // the index of the last time.
+            // Keeps the given list itself, not a copy. As after UpdateTiming(int, float), lastLap is
+            // the number of laps done and lap the one being run.
             lapTimes = times;
             lap = lapTimes.Count;
             if (lap > 0)
             {
-                this.lastLap = lap - 1;
-                lastLapTime = lapTimes[lastLap];
+                this.lastLap = lap;
+                lastLapTime = lapTimes[lastLap - 1];
+                lap++;
             }
             UpdateBestLap();
             UpdateResult();

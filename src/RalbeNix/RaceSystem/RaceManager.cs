@@ -165,6 +165,7 @@ namespace RalbeNix.RaceSystem {
         }
 
         void OnDestroy() {
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded -= OnLevelFinishedLoading;
 		    GameManager.instance.startServer -= StartServer;
 		    GameManager.instance.stopServer -= StopServer;
 		    GameManager.instance.startClient -= StartClient;

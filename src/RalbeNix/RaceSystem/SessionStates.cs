@@ -1,0 +1,7 @@
+namespace RalbeNix.RaceSystem {
+    public enum SessionStates {
+        Milling,
+        Running,
+        Finished
+    }
+}
