@@ -18,6 +18,7 @@ namespace RalbeNix {
         /// One texture load per livery file, shared by every boat of that team.
         /// </summary>
         private static Dictionary<string, AsyncTexture> liveries = new Dictionary<string, AsyncTexture>();
+        private static Dictionary<string, MonoBehaviour> loaders = new Dictionary<string, MonoBehaviour>();
 
         void Awake() {
             instance = this;
@@ -46,11 +47,12 @@ namespace RalbeNix {
                 return;
             }
 
-            AsyncTexture livery;
-            if (!liveries.TryGetValue(files[0], out livery)) {
-                livery = liveries[files[0]] = new AsyncTexture(owner, files[0]);
+            // A load whose owner is gone can't run its coroutine, so the new owner takes it over.
+            if (!liveries.ContainsKey(files[0]) || !loaders[files[0]]) {
+                liveries[files[0]] = new AsyncTexture(owner, files[0]);
+                loaders[files[0]] = owner;
             }
-            livery.getTexture(texture => {
+            liveries[files[0]].getTexture(texture => {
                 foreach (Renderer renderer in boat.GetComponentsInChildren<Renderer>()) {
                     renderer.material.mainTexture = texture;
                 }
