@@ -28,10 +28,9 @@ namespace UnityEngine {
         /// Every particle emitted so far; none die.
         /// </summary>
         public int particleCount { get; private set; }
-        public bool isPlaying { get; private set; }
 
         public void Emit(EmitParams emitParams, int count) { particleCount += count; }
-        public void Play() { isPlaying = true; }
+        public void Play() { }
     }
 
     public class Mesh : Object {

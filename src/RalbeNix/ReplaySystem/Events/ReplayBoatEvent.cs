@@ -1,3 +1,4 @@
+using RalbeNix.Messages;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -20,36 +21,31 @@ namespace RalbeNix.ReplaySystem.Events {
         public Vector3 angularAcceleration;
         public int time;
 
+        /// <summary>
+        /// The replay time, then the boat's state in the wire format of a boat sync message.
+        /// </summary>
         public override void Serialize (NetworkWriter writer)
         {
             writer.Write(replayTime);
-            writer.WritePackedUInt32(netId);
-            writer.Write(throttle);
-            writer.Write(rudder);
-            writer.Write(canard);
-            writer.Write(position);
-            writer.Write(rotation);
-            writer.Write(velocity);
-            writer.Write(acceleration);
-            writer.Write(angularVelocity);
-            writer.Write(angularAcceleration);
-            writer.WritePackedUInt32((uint)time);
+            new RalbeNixMessage(this).Serialize(writer);
         }
 
         public override void Deserialize (NetworkReader reader)
         {
             replayTime = reader.ReadSingle();
-            netId = reader.ReadPackedUInt32();
-            throttle = reader.ReadSingle();
-            rudder = reader.ReadSingle();
-            canard = reader.ReadSingle();
-            position = reader.ReadVector3();
-            rotation = reader.ReadQuaternion();
-            velocity = reader.ReadVector3();
-            acceleration = reader.ReadVector3();
-            angularVelocity = reader.ReadVector3();
-            angularAcceleration = reader.ReadVector3();
-            time = (int)reader.ReadPackedUInt32();
+            RalbeNixMessage state = new RalbeNixMessage();
+            state.Deserialize(reader);
+            netId = state.netId.Value;
+            throttle = state.throttle;
+            rudder = state.rudder;
+            canard = state.canard;
+            position = state.position;
+            rotation = state.rotation;
+            velocity = state.velocity;
+            acceleration = state.acceleration;
+            angularVelocity = state.angularVelocity;
+            angularAcceleration = state.angularAcceleration;
+            time = state.time;
         }
     }
 }
