@@ -307,6 +307,10 @@ namespace Tests {
             Assert.Equal(2, got.Count);
             Assert.Same(got[0], got[1]);
             Assert.Equal(16, got[0].GetRawTextureData().Length);
+            byte[] dds = File.ReadAllBytes(file);
+            Assert.Equal(TextureFormat.DXT1, AsyncTexture.LoadTextureDXT(dds, TextureFormat.DXT1).format);
+            dds[4] = 0;
+            Assert.Throws<System.Exception>(() => AsyncTexture.LoadTextureDXT(dds, TextureFormat.DXT5));
 
             Shader shader = Shader.Find("Standard");
             Material variant = UtilityShaderVariants.Instance.GetVariant(shader, "A B");

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-    public enum HideFlags { None = 0, DontSave = 52 }
+    public enum HideFlags { None, DontSave }
 
     public class Object {
         static int lastId;

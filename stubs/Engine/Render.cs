@@ -59,7 +59,7 @@ namespace UnityEngine {
         public int height { get; protected set; }
     }
 
-    public enum TextureFormat { DXT1 = 10, DXT5 = 12 }
+    public enum TextureFormat { DXT1, DXT5 }
 
     public class Texture2D : Texture {
         byte[] data = new byte[0];

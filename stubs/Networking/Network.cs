@@ -91,7 +91,7 @@ namespace UnityEngine.Networking {
     }
 
     public static class NetworkServer {
-        const short AddPlayerMsg = 37;
+        const short AddPlayerMsg = 1;
         static readonly List<NetworkConnection> all = new List<NetworkConnection>();
         internal static readonly Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
         static readonly Dictionary<NetworkInstanceId, GameObject> spawned = new Dictionary<NetworkInstanceId, GameObject>();
