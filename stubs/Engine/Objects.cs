@@ -123,6 +123,11 @@ namespace UnityEngine {
         GameObject owner;
         internal bool awoken, started, onEnabled;
 
+        /// <summary>
+        /// Not a behaviour, or an enabled one.
+        /// </summary>
+        internal bool isOn { get { Behaviour b = this as Behaviour; return ReferenceEquals(b, null) || b.enabled; } }
+
         internal void Attach(GameObject go) {
             owner = go;
             go.components.Add(this);

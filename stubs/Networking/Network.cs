@@ -14,8 +14,6 @@ namespace UnityEngine.Networking {
 
         public NetworkInstanceId(uint value) { Value = value; }
 
-        public bool IsEmpty() { return Value == 0; }
-
         public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.Value == b.Value; }
         public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.Value != b.Value; }
         public override bool Equals(object o) { return o is NetworkInstanceId && ((NetworkInstanceId)o).Value == Value; }
