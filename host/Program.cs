@@ -2,7 +2,9 @@
 // the keyboard, mouse and screen. Arguments: [driver name] [team] [admin password].
 using System;
 using System.Globalization;
+using System.IO;
 using RalbeNix;
+using RalbeNix.ReplaySystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -32,7 +34,7 @@ namespace Host {
                 if (words[0] == "quit") break;
                 try {
                     Command(words);
-                } catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
+                } catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is IOException) {
                     Console.WriteLine("? " + line);
                 }
             }
@@ -52,7 +54,11 @@ namespace Host {
                 case "button": CrossPlatformInputManager.SetButton(words[1], words[2] == "1"); break;
                 case "mouse": Input.mousePosition = new Vector3(Number(words[1]), Number(words[2]), 0); break;
                 case "run": Runner.Run(Number(words[1])); break;
-                case "screen": Print(RaceScene.hud.transform, ""); break;
+                case "screen":
+                    foreach (Camera camera in Camera.allCameras) Console.WriteLine("Camera: " + PathOf(camera.transform));
+                    Print(RaceScene.hud.transform, "");
+                    break;
+                case "replay": ReplayManager.instance.Play(Path.Combine(Application.persistentDataPath, "Replays", words[1])); break;
                 case "click":
                     GameObject target = GameObject.Find(words[1]);
                     Button button = target == null ? null : target.GetComponent<Button>();
@@ -62,6 +68,8 @@ namespace Host {
                 default: throw new FormatException();
             }
         }
+
+        static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
 
         /// <summary>
         /// Each active text under t, by its path.

@@ -111,6 +111,7 @@ namespace Host {
                 cam.AddComponent<Camera>();
                 cam.AddComponent<LookatTarget>();
                 cam.AddComponent<TargetFieldOfView>();
+                CameraManager.DisableCamera(cam);
                 cams.Add(cam);
             }
             group.AddComponent<TVCameraGroup>();
@@ -147,9 +148,9 @@ namespace Host {
             Make("Hull", t, typeof(BoxCollider)).tag = "Hull";
             t.Find("Hull").GetComponent<BoxCollider>().size = new Vector3(3, 1, 8);
             GameObject onboard = Make("Cameras", t);
-            Place("Cockpit", onboard.transform, new Vector3(0, 1.2f, -1), typeof(Camera), typeof(MouseLookCam));
-            Place("Chase", onboard.transform, new Vector3(0, 4, -15), typeof(Camera));
-            Transform rudder = Place("Rudder", t, new Vector3(0, -0.4f, -4)).transform;
+            CameraManager.DisableCamera(Place("Cockpit", onboard.transform, new Vector3(0, 1.2f, -1), typeof(Camera), typeof(MouseLookCam)));
+            CameraManager.DisableCamera(Place("Chase", onboard.transform, new Vector3(0, 4, -15), typeof(Camera)));
+            Transform rudder = Place("Rudder", t, new Vector3(0, -0.8f, -4)).transform;
             Transform propeller = Place("Propeller", t, new Vector3(0, -0.45f, -4)).transform;
             propeller.localRotation = Quaternion.Euler(0, 180, 0);
             Transform canard = Place("Canard", t, new Vector3(0, 0.5f, 4)).transform;
@@ -164,6 +165,8 @@ namespace Host {
             rb.drag = 0.1f;
             rb.angularDrag = 1f;
             propeller.gameObject.AddComponent<PropEmitter>().rb = rb;
+            Wing(rudder, rb, BoxMesh(new Vector3(0.02f, 0.3f, 0.25f), 1), false);
+            Wing(canard, rb, BoxMesh(new Vector3(1, 0.02f, 0.25f), 1), true);
             Hydroplane hydroplane = boat.GetComponent<Hydroplane>();
             hydroplane._rudder = rudder;
             hydroplane._propeller = propeller;
@@ -171,6 +174,20 @@ namespace Host {
             boat.GetComponent<MeshFilter>().mesh = BoxMesh(new Vector3(1.5f, 0.5f, 4), 4);
             boat.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             return boat;
+        }
+
+        /// <summary>
+        /// A foil on a part of the boat: a vertical one lifts sideways in the water, a horizontal one
+        /// upward in the air. Lift changes sign with the angle of attack, which is ±180 head-on.
+        /// </summary>
+        static void Wing(Transform part, Rigidbody rb, Mesh blade, bool horizontal) {
+            part.gameObject.AddComponent<MeshFilter>().mesh = blade;
+            WingOld wing = part.gameObject.AddComponent<WingOld>();
+            wing.rb = rb;
+            wing.horizontal = horizontal;
+            wing.water = !horizontal;
+            wing.Cl = new AnimationCurve(new Keyframe(-180, 0), new Keyframe(-170, -1), new Keyframe(170, 1), new Keyframe(180, 0));
+            wing.Cd = new AnimationCurve(new Keyframe(-180, 0.05f), new Keyframe(-90, 1), new Keyframe(90, 1), new Keyframe(180, 0.05f));
         }
 
         /// <summary>

@@ -70,15 +70,18 @@ namespace Tests {
         [Fact]
         public void NextSessionResetsDriversRemovesBoatsAndSavesTheReplay() {
             Scene.Start();
-            RaceManager.instance.drivers[0].lap = 2;
+            Driver driver = RaceManager.instance.drivers[0];
+            driver.lap = 2;
+            driver.isFinished = true;
+            driver.totalTime = 100;
             string replays = Path.Combine(Application.persistentDataPath, "Replays");
-            int saved = Directory.Exists(replays) ? Directory.GetFiles(replays, "Qualifying-*").Length : 0;
+            int saved = Directory.GetFiles(replays, "Practice-*").Length;
             Scene.Console("click", "NextSession");
             Runner.Step();
             Assert.Equal(SessionTypes.Qualifying, RaceManager.instance.currentSession);
             Assert.Null(Scene.Boat("0"));
-            Assert.Equal(0, RaceManager.instance.drivers[0].lap);
-            Assert.Equal(saved + 1, Directory.GetFiles(replays, "Qualifying-*").Length);
+            Assert.Equal((0, false, 0f), (driver.lap, driver.isFinished, driver.totalTime));
+            Assert.Equal(saved + 1, Directory.GetFiles(replays, "Practice-*").Length);
             Assert.True(ReplayManager.instance.IsRecording);
             Scene.Console("click", "Drive");
             Runner.Step();
@@ -98,6 +101,10 @@ namespace Tests {
             Hydroplane hydroplane = boat.GetComponent<Hydroplane>();
             Assert.Equal(325f, hydroplane._rudder.localEulerAngles.y, 1);
             Assert.Equal(345f, hydroplane._canard.localEulerAngles.x, 1);
+            Assert.InRange(boat.transform.eulerAngles.y, 20f, 90f);
+            Scene.Console("axis", "Rudder", "-1");
+            Scene.Console("run", "5");
+            Assert.InRange(boat.transform.eulerAngles.y, 270f, 350f);
             Quaternion prop = hydroplane._propeller.localRotation;
             Runner.Step();
             Assert.NotEqual(prop, hydroplane._propeller.localRotation);
@@ -159,12 +166,19 @@ namespace Tests {
             GameObject boat = Scene.Boat("0");
             Scene.Console("axis", "Throttle", "1");
             Runner.Run(8f);
-            boat.GetComponent<Rigidbody>().position = new Vector3(120, 0.4f, -10);
+            Driver driver = RaceManager.instance.drivers[0];
+            Rigidbody rb = boat.GetComponent<Rigidbody>();
+            // Back onto the line is no lap; past the other sector first, it is.
+            rb.position = new Vector3(120, 0.4f, -10);
+            Runner.Run(3f);
+            Assert.Equal(0, driver.lastLap);
+            rb.position = new Vector3(-120, 0.4f, -10);
+            Runner.Run(3f);
+            rb.position = new Vector3(120, 0.4f, -10);
             Runner.Run(3f);
 
-            Driver driver = RaceManager.instance.drivers[0];
             Assert.Equal(1, driver.lastLap);
-            Assert.InRange(driver.lastLapTime, 3f, 4.5f);
+            Assert.InRange(driver.lastLapTime, 8f, 10.5f);
             Assert.Equal(RaceManager.FormatLapTime(driver.lastLapTime), Scene.Text("Timing/Last"));
             Assert.Equal(RaceManager.FormatLapTime(driver.bestLapTime), Scene.Text("Timing/Best"));
             Assert.Equal("1", Scene.Text("Results/0/Laps"));
@@ -226,13 +240,14 @@ namespace Tests {
             Scene.Join("Second");
             CameraManager cameras = CameraManager.instance;
             Assert.Equal("Cockpit", cameras.currentCamera.name);
+            OnlyTheActiveCameraIsOn();
             Scene.Press(KeyCode.Insert);
             Assert.Equal("Chase", cameras.currentCamera.name);
             Assert.False(cameras.TargetCameras[0].GetComponent<Camera>().enabled);
             Scene.Press(KeyCode.PageDown);
             Assert.True(cameras.IsTVGroup);
             GameObject tv = cameras.GetActiveCamera();
-            Assert.True(tv.GetComponent<Camera>().enabled);
+            OnlyTheActiveCameraIsOn();
             Scene.Press(KeyCode.Home);
             Assert.NotSame(tv, cameras.GetActiveCamera());
             Scene.Press(KeyCode.KeypadPlus);
@@ -243,10 +258,24 @@ namespace Tests {
             Scene.Press(KeyCode.Delete);
             Assert.False(cameras.IsTVGroup);
             Assert.Same(Scene.Boat("1").transform.Find("Cameras/Chase").gameObject, cameras.currentCamera);
+            OnlyTheActiveCameraIsOn();
 
             CrossPlatformInput("LookLeft", true);
             Runner.Run(1f);
             Assert.Equal(295f, cameras.currentCamera.transform.localEulerAngles.y, 1);
+        }
+
+        static void OnlyTheActiveCameraIsOn() {
+            Assert.Same(CameraManager.instance.GetActiveCamera().GetComponent<Camera>(), Assert.Single(Camera.allCameras));
+        }
+
+        [Fact]
+        public void TheConsoleShowsTheViewAndGoesOnPastAMissingReplay() {
+            StringWriter output = new StringWriter();
+            System.Console.SetIn(new StringReader("replay nosuchfile\nrun 0.1\nscreen\n"));
+            System.Console.SetOut(output);
+            Program.Main(new string[0]);
+            Assert.StartsWith("? replay nosuchfile\nCamera: Players/0/Cameras/Cockpit\nHUD/", output.ToString());
         }
 
         static void CrossPlatformInput(string button, bool down) { Scene.Console("button", button, down ? "1" : "0"); }
@@ -264,7 +293,7 @@ namespace Tests {
             Assert.Equal(recorded[20].position, loaded[20].position);
             Assert.Equal(recorded[20].replayTime, loaded[20].replayTime);
 
-            ReplayManager.instance.Play(path);
+            Scene.Console("replay", Path.GetFileName(path));
             Runner.Run(2f);
             Transform replayBoat = ReplayManager.instance.transform.GetChild(0);
             Assert.True(ReplayManager.instance.IsPlaying);

@@ -163,8 +163,23 @@ namespace Tests {
             client.Disconnect();
             Runner.Step();
             Assert.False(RaceManager.instance.drivers.ContainsKey(1));
+            Assert.Null(RaceManager.instance.uiResults.transform.Find("1"));
             Assert.Null(Scene.Boat("1"));
             Assert.NotNull(Scene.Boat("0"));
+        }
+
+        [Fact]
+        public void TheLapDistanceGrowsAllTheWayToTheLine() {
+            Scene.Start();
+            Transform boat = Scene.Boat("0").transform;
+            List<float> distances = new List<float>();
+            foreach (Vector3 p in new[] { new Vector3(120, 0.4f, 20), new Vector3(-120, 0.4f, 0), new Vector3(120, 0.4f, -20) }) {
+                boat.position = p;
+                Runner.Step();
+                distances.Add(RaceManager.instance.drivers[0].lapDistance);
+            }
+            Assert.Equal(distances.OrderBy(d => d), distances);
+            Assert.True(distances[2] > CourseSettings.instance.checkpoints[7].distance);
         }
 
         [Fact]

@@ -40,6 +40,11 @@ namespace UnityEngine {
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Runner.Clone((GameObject)original, parent, true, position, rotation); }
 
         /// <summary>
+        /// The scripts of that type on active objects of the loaded scenes.
+        /// </summary>
+        public static T[] FindObjectsOfType<T>() where T : Component { return Runner.Live<T>().ToArray(); }
+
+        /// <summary>
         /// Takes effect at the end of the frame.
         /// </summary>
         public static void Destroy(Object obj) { Runner.Destroy(obj); }

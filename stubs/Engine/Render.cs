@@ -6,6 +6,11 @@ using System.Linq;
 namespace UnityEngine {
     public class Camera : Behaviour {
         public float fieldOfView = 60f;
+
+        /// <summary>
+        /// The enabled cameras on active objects of the loaded scenes.
+        /// </summary>
+        public static Camera[] allCameras { get { return Runner.Live<Camera>().Where(c => c.enabled).ToArray(); } }
     }
 
     public class AudioSource : Behaviour {

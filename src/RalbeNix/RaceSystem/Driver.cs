@@ -65,6 +65,8 @@ namespace RalbeNix.RaceSystem
             lastLap = 0;
             bestLapTime = 0;
             lastLapTime = 0;
+            isFinished = false;
+            totalTime = 0;
             UpdateResult();
         }
 

@@ -32,6 +32,9 @@ namespace RalbeNix.RaceSystem {
         public Dictionary<int, Driver> drivers = new Dictionary<int, Driver>();
 
         private float _time = 0f;
+        // The session the replay being recorded belongs to; on a host the server side has already
+        // moved currentSession on when the client side saves it.
+        private SessionTypes recordedSession;
         /// <summary>
         /// Stays true from a session change until the next server time sync arrives.
         /// </summary>
@@ -222,7 +225,11 @@ namespace RalbeNix.RaceSystem {
             // Indexes directly, so a connection with no stored sync throws here.
             StopCoroutine(playerTimeSyncs[conn.connectionId]);
             playerTimeSyncs.Remove(conn.connectionId);
-            drivers.Remove(conn.connectionId);
+            // On a host the client side shares this dictionary; its removal handler takes the
+            // driver out with its results row.
+            if (!GameManager.instance.isClient) {
+                drivers.Remove(conn.connectionId);
+            }
 
             PlayerMessage playerMessage = new PlayerMessage {
                 connectionId = conn.connectionId,
@@ -369,12 +376,13 @@ namespace RalbeNix.RaceSystem {
                 !GameManager.instance.isDedicatedServer &&
                 SceneManager.GetActiveScene().name != "MainMenu"
             ) {
-                // Stops and saves the previous session's replay, prefixed with the new session's
-                // name, before starting a new one.
+                // Stops and saves the previous session's replay, prefixed with that session's name,
+                // before starting a new one.
                 if (RalbeNix.ReplaySystem.ReplayManager.instance.IsRecording) {
-                    RalbeNix.ReplaySystem.ReplayManager.instance.StopRecording(currentSession.ToString() + "-");
+                    RalbeNix.ReplaySystem.ReplayManager.instance.StopRecording(recordedSession.ToString() + "-");
                 }
                 RalbeNix.ReplaySystem.ReplayManager.instance.StartRecording();
+                recordedSession = currentSession;
             }
         }
 
@@ -420,6 +428,7 @@ namespace RalbeNix.RaceSystem {
             // start recording a replay.
             if (RalbeNix.ReplaySystem.ReplayManager.instance.CurrentReplay == null) {
                 RalbeNix.ReplaySystem.ReplayManager.instance.StartRecording();
+                recordedSession = currentSession;
             }
         }
 

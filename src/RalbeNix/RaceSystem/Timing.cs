@@ -1,10 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 
 namespace RalbeNix.RaceSystem {
     /// <summary>
-    /// Lap timer on each boat: a crossing of the start/finish sector starts a new lap, which the
-    /// server reports to RaceManager; each step it sets the driver's distance along the course.
+    /// Lap timer on each boat: a crossing of the start/finish sector after the other sectors in
+    /// their index order starts a new lap, which the server reports to RaceManager; each step it
+    /// sets the driver's distance along the course.
     /// </summary>
     public class Timing : NetworkBehaviour {
         public string currentText;
@@ -14,9 +17,14 @@ namespace RalbeNix.RaceSystem {
         private float lapStart;
         private bool onLap = false;
         private Player player;
+        // The indexes of the sectors other than the start/finish, in order, and how many of them
+        // were crossed in that order since the line.
+        private List<int> sectors;
+        private int sectorsCrossed;
 
         void Start() {
             player = GetComponent<Player>();
+            sectors = FindObjectsOfType<Sector>().Where(s => !s.isStartFinish).Select(s => s.index).OrderBy(i => i).ToList();
         }
 
         /// <summary>
@@ -43,14 +51,18 @@ namespace RalbeNix.RaceSystem {
             lastText = RaceManager.FormatLapTime(driver.lastLapTime);
             bestText = RaceManager.FormatLapTime(driver.bestLapTime);
 
-            // The distance of the nearest checkpoint stands for the distance along the lap.
+            // The distance along the gate centres to the point nearest the boat on the nearest leg,
+            // the last leg leading back to the line, so it grows all the way round the lap.
             float nearest = Mathf.Infinity;
             if (CourseSettings.instance != null) {
-                foreach (Checkpoint cp in CourseSettings.instance.checkpoints) {
-                    float d = Vector3.Distance(cp.center, transform.position);
+                List<Checkpoint> cps = CourseSettings.instance.checkpoints;
+                for (int i = 0; i < cps.Count; i++) {
+                    Vector3 leg = cps[(i + 1) % cps.Count].center - cps[i].center;
+                    float t = Mathf.Clamp01(Vector3.Dot(transform.position - cps[i].center, leg) / leg.sqrMagnitude);
+                    float d = Vector3.Distance(cps[i].center + leg * t, transform.position);
                     if (d < nearest) {
                         nearest = d;
-                        driver.lapDistance = cp.distance;
+                        driver.lapDistance = cps[i].distance + leg.magnitude * t;
                     }
                 }
             }
@@ -58,9 +70,19 @@ namespace RalbeNix.RaceSystem {
 
         void OnTriggerEnter(Collider other) {
             Sector sector = other.GetComponent<Sector>();
-            if (sector == null || !sector.isStartFinish || RaceManager.instance.freezeLaps) {
+            if (sector == null || RaceManager.instance.freezeLaps) {
                 return;
             }
+            if (!sector.isStartFinish) {
+                if (sectorsCrossed < sectors.Count && sector.index == sectors[sectorsCrossed]) {
+                    sectorsCrossed++;
+                }
+                return;
+            }
+            if (onLap && sectorsCrossed < sectors.Count) {
+                return;
+            }
+            sectorsCrossed = 0;
 
             // The first crossing starts the first lap, so it has no lap time.
             float lapTime = onLap ? RaceManager.instance.time - lapStart : 0f;
