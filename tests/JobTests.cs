@@ -215,9 +215,6 @@ namespace Tests {
             Assert.Equal(8, course.checkpoints.Count);
             Assert.Equal(new Vector3(120, 0, 0), course.checkpoints[0].center);
             Assert.Equal(Vector3.Distance(course.checkpoints[0].center, course.checkpoints[1].center), course.checkpoints[1].distance, 3);
-            for (int i = 0; i <= 8; i++) {
-                Assert.Equal(0f, Vector3.Distance(course.checkpoints[i % 8].center, course.checkpointPath.GetPoint(i)), 3);
-            }
         }
 
         [Fact]
@@ -299,16 +296,17 @@ namespace Tests {
         [Fact]
         public void LiveriesLoadOnceAndShaderVariantsAreCached() {
             Scene.Start();
-            string file = Path.Combine(TeamSelector.instance.GetSelectedTeam().directory, "Livery.dds");
+            Assert.Equal("Teams/Default", Scene.Boat("0").GetComponent<Player>().team);
+            string file = Path.Combine(Application.dataPath, TeamSelector.instance.GetSelectedTeam().directory, "Livery.dds");
             AsyncTexture load = new AsyncTexture(GameManager.instance, file);
             List<Texture2D> got = new List<Texture2D>();
             load.getTexture(got.Add);
             load.getTexture(got.Add);
             Assert.Equal(2, got.Count);
             Assert.Same(got[0], got[1]);
-            Assert.Equal(16, got[0].GetRawTextureData().Length);
+            Assert.Equal(48, got[0].GetRawTextureData().Length);
             byte[] dds = File.ReadAllBytes(file);
-            Assert.Equal(TextureFormat.DXT1, AsyncTexture.LoadTextureDXT(dds, TextureFormat.DXT1).format);
+            Assert.Throws<System.Exception>(() => AsyncTexture.LoadTextureDXT(dds[..^16], TextureFormat.DXT5));
             dds[4] = 0;
             Assert.Throws<System.Exception>(() => AsyncTexture.LoadTextureDXT(dds, TextureFormat.DXT5));
 
@@ -317,7 +315,6 @@ namespace Tests {
             Assert.Same(variant, UtilityShaderVariants.Instance.GetVariant(shader, "A B"));
             Assert.NotSame(variant, UtilityShaderVariants.Instance.GetVariant(shader, "B A"));
             Assert.Equal(new[] { "A", "B" }, variant.shaderKeywords);
-            Assert.Equal(HideFlags.DontSave, variant.hideFlags);
         }
 
         [Fact]

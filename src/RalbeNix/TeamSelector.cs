@@ -26,7 +26,7 @@ namespace RalbeNix {
             List<string> directories = new List<string>(Directory.GetDirectories(Path.Combine(Application.dataPath, "Teams")));
             directories.Sort();
             foreach (string directory in directories) {
-                teams.Add(new Team { name = Path.GetFileName(directory), directory = directory });
+                teams.Add(new Team { name = Path.GetFileName(directory), directory = "Teams/" + Path.GetFileName(directory) });
             }
         }
 
@@ -39,10 +39,11 @@ namespace RalbeNix {
         }
 
         /// <summary>
-        /// Paints the boat in the livery of the team in that directory; owner runs the load.
+        /// Paints the boat in the livery of the team in that directory under the data folder; owner
+        /// runs the load.
         /// </summary>
         public static void SelectTeam(MonoBehaviour owner, string teamDirectory, GameObject boat) {
-            string[] files = Directory.GetFiles(teamDirectory, "*.dds");
+            string[] files = Directory.GetFiles(Path.Combine(Application.dataPath, teamDirectory), "*.dds");
             if (files.Length == 0) {
                 return;
             }

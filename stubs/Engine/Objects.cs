@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-    public enum HideFlags { None, DontSave }
+    public enum HideFlags { DontSave }
 
     public class Object {
         static int lastId;
@@ -32,9 +32,7 @@ namespace UnityEngine {
         public static implicit operator bool(Object o) { return Alive(o); }
         public override bool Equals(object o) { return ReferenceEquals(this, o); }
         public override int GetHashCode() { return id; }
-        public override string ToString() { return name; }
 
-        public static Object Instantiate(Object original) { return Runner.Clone((GameObject)original, null, false, Vector3.zero, Quaternion.identity); }
         public static Object Instantiate(Object original, Transform parent) { return Runner.Clone((GameObject)original, parent, false, Vector3.zero, Quaternion.identity); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Runner.Clone((GameObject)original, null, true, position, rotation); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Runner.Clone((GameObject)original, parent, true, position, rotation); }
@@ -68,7 +66,6 @@ namespace UnityEngine {
         }
 
         public Transform transform { get; private set; }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return self; } }
         public bool activeInHierarchy { get { return self && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 
@@ -136,7 +133,6 @@ namespace UnityEngine {
         public GameObject gameObject { get { return owner; } }
         public Transform transform { get { return owner.transform; } }
         public override string name { get { return owner.name; } set { owner.name = value; } }
-        public string tag { get { return owner.tag; } set { owner.tag = value; } }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }

@@ -36,7 +36,6 @@ namespace UnityEngine {
         public float mass = 1f;
         public float drag;
         public float angularDrag = 0.05f;
-        public float maxAngularVelocity = 7f;
         public bool useGravity = true;
         public bool isKinematic;
         public Vector3 velocity;
@@ -46,8 +45,6 @@ namespace UnityEngine {
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
         public Vector3 worldCenterOfMass { get { return transform.position; } }
-
-        public void AddForce(Vector3 f) { force += f; }
 
         public void AddForceAtPosition(Vector3 f, Vector3 point) {
             force += f;
@@ -76,7 +73,8 @@ namespace UnityEngine {
                 Vector3 inertia = Inertia();
                 angularVelocity += rot * new Vector3(local.x / inertia.x, local.y / inertia.y, local.z / inertia.z) * dt;
                 angularVelocity *= 1f / (1f + angularDrag * dt);
-                if (angularVelocity.magnitude > maxAngularVelocity) angularVelocity = angularVelocity.normalized * maxAngularVelocity;
+                // Spin is capped at 7 radians a second.
+                if (angularVelocity.magnitude > 7f) angularVelocity = angularVelocity.normalized * 7f;
                 position += velocity * dt;
                 float angle = angularVelocity.magnitude * dt * Mathf.Rad2Deg;
                 if (angle > 0) rotation = (Quaternion.AngleAxis(angle, angularVelocity) * rot).Normalized();
@@ -94,7 +92,6 @@ namespace UnityEngine {
     }
 
     public class BoxCollider : Collider {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
         /// <summary>
@@ -105,7 +102,7 @@ namespace UnityEngine {
                 Vector3 e = size / 2;
                 List<Vector3> corners = new List<Vector3>();
                 for (int i = 0; i < 8; i++) {
-                    corners.Add(transform.TransformPoint(center + new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
+                    corners.Add(transform.TransformPoint(new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z)));
                 }
                 return Bounds.FromPoints(corners.ToArray());
             }

@@ -1,5 +1,6 @@
 // Stand-in for the game engine (Unity): cameras, sound, particles, meshes, materials and textures,
 // kept as plain state with nothing drawn or played. Written from the game scripts' calls.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -63,29 +64,39 @@ namespace UnityEngine {
 
     public class Texture2D : Texture {
         byte[] data = new byte[0];
+        readonly int mipCount;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) {
             this.width = width;
             this.height = height;
             format = textureFormat;
+            mipCount = mipChain ? Math.ILogB(Math.Max(width, height)) + 1 : 1;
         }
 
         public TextureFormat format { get; private set; }
 
-        public void LoadRawTextureData(byte[] data) { this.data = (byte[])data.Clone(); }
+        /// <summary>
+        /// Takes the blocks of every mip level, 8 bytes a 4×4 block in DXT1 and 16 in DXT5; data of
+        /// any other length throws.
+        /// </summary>
+        public void LoadRawTextureData(byte[] data) {
+            int size = 0;
+            for (int i = 0; i < mipCount; i++) size += (Math.Max(1, width >> i) + 3) / 4 * ((Math.Max(1, height >> i) + 3) / 4) * (format == TextureFormat.DXT1 ? 8 : 16);
+            if (data.Length != size) throw new Exception("LoadRawTextureData: " + data.Length + " bytes given, the texture needs " + size);
+            this.data = (byte[])data.Clone();
+        }
+
         public byte[] GetRawTextureData() { return data; }
         public void Apply() { }
     }
 
     public class Material : Object {
-        public Shader shader;
         public Texture mainTexture;
         public string[] shaderKeywords = new string[0];
 
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
 
         public Material(Material source) {
-            shader = source.shader;
             mainTexture = source.mainTexture;
             shaderKeywords = source.shaderKeywords;
         }

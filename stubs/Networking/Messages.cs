@@ -19,7 +19,6 @@ namespace UnityEngine.Networking {
     }
 
     public class NetworkMessage {
-        public short msgType;
         /// <summary>
         /// The sender's connection, as the receiver sees it.
         /// </summary>
@@ -42,7 +41,6 @@ namespace UnityEngine.Networking {
         public void Write(bool value) { writer.Write(value); }
         public void Write(short value) { writer.Write(value); }
         public void Write(int value) { writer.Write(value); }
-        public void Write(uint value) { writer.Write(value); }
         public void Write(float value) { writer.Write(value); }
         public void Write(string value) { writer.Write(value ?? ""); }
         public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
@@ -88,7 +86,6 @@ namespace UnityEngine.Networking {
         public bool ReadBoolean() { return reader.ReadBoolean(); }
         public short ReadInt16() { return reader.ReadInt16(); }
         public int ReadInt32() { return reader.ReadInt32(); }
-        public uint ReadUInt32() { return reader.ReadUInt32(); }
         public float ReadSingle() { return reader.ReadSingle(); }
         public string ReadString() { return reader.ReadString(); }
         public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
@@ -140,7 +137,7 @@ namespace UnityEngine.Networking {
                 NetworkMessageDelegate handler;
                 if (to.peer == null || !to.handlers.TryGetValue(type, out handler)) continue;
                 try {
-                    handler(new NetworkMessage { msgType = type, conn = to, reader = new NetworkReader(data) });
+                    handler(new NetworkMessage { conn = to, reader = new NetworkReader(data) });
                 } catch (Exception e) {
                     Debug.LogException(e);
                 }

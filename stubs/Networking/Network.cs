@@ -14,11 +14,8 @@ namespace UnityEngine.Networking {
 
         public NetworkInstanceId(uint value) { Value = value; }
 
-        public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.Value == b.Value; }
-        public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) { return a.Value != b.Value; }
         public override bool Equals(object o) { return o is NetworkInstanceId && ((NetworkInstanceId)o).Value == Value; }
         public override int GetHashCode() { return (int)Value; }
-        public override string ToString() { return Value.ToString(); }
     }
 
     public class PlayerController {
@@ -96,8 +93,6 @@ namespace UnityEngine.Networking {
         static uint lastNetId;
         internal static NetworkConnection hostConnection;
 
-        public static bool active { get; private set; }
-
         /// <summary>
         /// Indexed by connection id; the host's own client is connection 0.
         /// </summary>
@@ -110,7 +105,6 @@ namespace UnityEngine.Networking {
             NetworkConnection.queue.Clear();
             NetworkClient.allClients.Clear();
             hostConnection = null;
-            active = false;
         }
 
         internal static void Pump() {
@@ -127,7 +121,6 @@ namespace UnityEngine.Networking {
         /// Gives the scene's network objects their ids and starts them on the server.
         /// </summary>
         internal static void Start() {
-            active = true;
             RegisterHandler(AddPlayerMsg, msg => NetworkManager.singleton.OnServerAddPlayer(msg.conn, msg.reader.ReadInt16()));
             foreach (NetworkIdentity identity in Runner.Live<NetworkIdentity>().ToList()) {
                 Spawn(identity.gameObject, null);
@@ -183,10 +176,16 @@ namespace UnityEngine.Networking {
 
         /// <summary>
         /// Spawns the player object: OnStartServer, OnStartClient and, for the host's own
-        /// connection, OnStartLocalPlayer.
+        /// connection, OnStartLocalPlayer. A connection's players lie at their id's index; refused
+        /// while that id still has a live player object.
         /// </summary>
         public static bool AddPlayerForConnection(NetworkConnection conn, GameObject player, short playerControllerId) {
-            conn.playerControllers.Add(new PlayerController { playerControllerId = playerControllerId, gameObject = player });
+            while (conn.playerControllers.Count <= playerControllerId) conn.playerControllers.Add(new PlayerController());
+            if (conn.playerControllers[playerControllerId].gameObject) {
+                Debug.LogError("AddPlayerForConnection: player " + playerControllerId + " already in use");
+                return false;
+            }
+            conn.playerControllers[playerControllerId] = new PlayerController { playerControllerId = playerControllerId, gameObject = player };
             Spawn(player, conn);
             if (conn == hostConnection) {
                 player.GetComponent<NetworkIdentity>().isLocalPlayer = true;
@@ -264,7 +263,6 @@ namespace UnityEngine.Networking {
 
         public NetworkClient client;
         public GameObject playerPrefab;
-        public bool autoCreatePlayer = true;
 
         /// <summary>
         /// Starts the server, then the host's own client as connection 0.
@@ -289,13 +287,6 @@ namespace UnityEngine.Networking {
             return true;
         }
 
-        public void StopHost() {
-            OnStopClient();
-            OnStopServer();
-            NetworkServer.Reset();
-            client = null;
-        }
-
         public Transform GetStartPosition() {
             if (startPositions.Count == 0) return null;
             return startPositions[nextStart++ % startPositions.Count];
@@ -308,23 +299,14 @@ namespace UnityEngine.Networking {
         public virtual void OnServerConnect(NetworkConnection conn) { }
         public virtual void OnServerDisconnect(NetworkConnection conn) { NetworkServer.DestroyPlayersForConnection(conn); }
 
-        public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId) {
-            NetworkServer.AddPlayerForConnection(conn, (GameObject)Instantiate(playerPrefab), playerControllerId);
-        }
-
-        public virtual void OnServerRemovePlayer(NetworkConnection conn, PlayerController player) {
-            if (player.gameObject) Destroy(player.gameObject);
-            conn.playerControllers.Remove(player);
-        }
+        public virtual void OnServerAddPlayer(NetworkConnection conn, short playerControllerId) { }
+        public virtual void OnServerRemovePlayer(NetworkConnection conn, PlayerController player) { }
 
         public virtual void OnClientConnect(NetworkConnection conn) {
             ClientScene.Ready(conn);
-            if (autoCreatePlayer) ClientScene.AddPlayer(conn, 0);
+            ClientScene.AddPlayer(conn, 0);
         }
 
-        public virtual void OnClientDisconnect(NetworkConnection conn) {
-            OnStopClient();
-            client = null;
-        }
+        public virtual void OnClientDisconnect(NetworkConnection conn) { }
     }
 }

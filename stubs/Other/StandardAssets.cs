@@ -39,11 +39,10 @@ namespace UnityStandardAssets.Cameras {
     }
 
     /// <summary>
-    /// Narrows or widens its camera's view so a target of targetSize metres fills the same share
-    /// of it at any distance.
+    /// Narrows or widens its camera's view so a target of 10 metres fills the same share of it at
+    /// any distance.
     /// </summary>
     public class TargetFieldOfView : MonoBehaviour {
-        public float targetSize = 10f;
         Transform target;
 
         public void SetTarget(Transform newTarget) { target = newTarget; }
@@ -51,7 +50,7 @@ namespace UnityStandardAssets.Cameras {
         void Update() {
             if (!target) return;
             float distance = Vector3.Distance(target.position, transform.position);
-            GetComponent<Camera>().fieldOfView = Mathf.Clamp(2f * Mathf.Atan(targetSize / Mathf.Max(distance, 0.01f)) * Mathf.Rad2Deg, 1f, 100f);
+            GetComponent<Camera>().fieldOfView = Mathf.Clamp(2f * Mathf.Atan(10f / Mathf.Max(distance, 0.01f)) * Mathf.Rad2Deg, 1f, 100f);
         }
     }
 }
