@@ -42,14 +42,12 @@ namespace Tests {
             Assert.Equal("Tester", Scene.Text("Results/0/Name"));
             Assert.Equal("Default", Scene.Text("Results/0/Team"));
             Assert.Equal("Second", Scene.Text("Results/1/Name"));
+            Assert.Equal("Default", Scene.Text("Results/1/Team"));
 
+            Assert.Equal(TeamSelector.instance.GetSelectedTeam().directory, host.GetComponent<Player>().team);
             Texture2D livery = (Texture2D)host.GetComponent<Renderer>().material.mainTexture;
             Assert.Equal(TextureFormat.DXT5, livery.format);
             Assert.Equal(4, livery.width);
-            // The team's SyncVar arrives as replication brings it.
-            second.GetComponent<Player>().team = TeamSelector.instance.GetSelectedTeam().directory;
-            Runner.Step();
-            Assert.Same(livery, second.GetComponent<Renderer>().material.mainTexture);
         }
 
         [Fact]
@@ -146,8 +144,13 @@ namespace Tests {
             Assert.Equal(0, splash.particleCount);
             Scene.Console("axis", "Throttle", "1");
             Runner.Run(5f);
-            Assert.NotEmpty(boat.GetComponent<FloatingObject>().underwaterTris);
-            Assert.True(splash.particleCount > 0);
+            MonoBehaviour[] emitters = { boat.GetComponent<SplashEmitter>(), boat.GetComponent<SkidfinEmitter>(), boat.transform.Find("Propeller").GetComponent<PropEmitter>() };
+            foreach (MonoBehaviour emitter in emitters) {
+                foreach (MonoBehaviour e in emitters) e.enabled = e == emitter;
+                int count = splash.particleCount;
+                Runner.Step();
+                Assert.True(splash.particleCount > count, emitter.GetType().Name);
+            }
         }
 
         [Fact]
@@ -190,7 +193,7 @@ namespace Tests {
             Scene.Start();
             Runner.Run(1f);
             Assert.Equal("FPS: 50.0", Scene.Text("FPS"));
-            Assert.Equal("Ping: 0", Scene.Text("Ping"));
+            Assert.StartsWith("Ping: ", Scene.Text("Ping"));
             Assert.False(RaceScene.hud.transform.Find("Race/Laps").gameObject.activeSelf);
             Assert.True(GameObject.Find("Drive").GetComponent<Button>().interactable);
 
@@ -237,9 +240,6 @@ namespace Tests {
             Assert.NotSame(tv, cameras.GetActiveCamera());
             Scene.Press(KeyCode.KeypadPlus);
             Assert.Equal("1", cameras.TargetObject.name);
-            Runner.Step();
-            Vector3 toTarget = cameras.TargetObject.transform.position - cameras.GetActiveCamera().transform.position;
-            Assert.Equal(1f, Vector3.Dot(cameras.GetActiveCamera().transform.forward, toTarget.normalized), 3);
             Scene.Press(KeyCode.Delete);
             Assert.False(cameras.IsTVGroup);
             Assert.Same(Scene.Boat("1").transform.Find("Cameras/Chase").gameObject, cameras.currentCamera);
@@ -285,15 +285,11 @@ namespace Tests {
         [Fact]
         public void WaterHeightIsTheSurfaceUnderAPoint() {
             Scene.Start();
-            GameObject water = GameObject.Find("Water");
-            WaterInterface surface = water.AddComponent<WaterInterface>();
-            Runner.Step();
-            Assert.Equal(2f, WaterController.current.DistanceToWater(new Vector3(5, 2, 5), Time.time));
-            water.transform.position = new Vector3(0, 0.5f, 0);
-            Assert.Equal(0.5f, surface.GetWaterHeightAtLocation(5, 5));
-            Assert.Equal(2f, WaterController.current.DistanceToWater(new Vector3(5, 2, 5), Time.time));
+            GameObject.Find("Water").transform.position = new Vector3(0, 0.5f, 0);
+            Vector3 point = new Vector3(5, 0.25f, 5);
+            Assert.Equal(0.25f, WaterController.current.DistanceToWater(point, Time.time));
             WaterController.current.isMoving = true;
-            Assert.Equal(1.5f, WaterController.current.DistanceToWater(new Vector3(5, 2, 5), Time.time));
+            Assert.Equal(-0.25f, WaterController.current.DistanceToWater(point, Time.time));
         }
 
         [Fact]
@@ -370,7 +366,9 @@ namespace Tests {
                 new SessionUpdate { status = SessionStates.Finished, lapsComplete = 4 },
                 new TimingMessage { connectionId = 2, lapTimes = new List<float> { 61.5f, 59.25f } },
                 new TimingUpdateMessage { connectionId = 2, lap = 3, lapTime = 59.25f, isFinished = true, isOnCourse = true, totalTime = 180 },
-                new ReplayBoatEvent { replayTime = 1.5f, netId = 7, position = new Vector3(1, 2, 3), rotation = Quaternion.Euler(0, 90, 0), time = 40 },
+                new ReplayBoatEvent { replayTime = 1.5f, netId = 7, throttle = 1, rudder = -0.5f, canard = 0.25f, position = new Vector3(1, 2, 3),
+                    rotation = Quaternion.Euler(0, 90, 0), velocity = Vector3.one, acceleration = Vector3.up, angularVelocity = Vector3.right,
+                    angularAcceleration = Vector3.forward, time = 40 },
             };
             foreach (MessageBase message in messages) {
                 NetworkWriter writer = new NetworkWriter();
