@@ -27,6 +27,8 @@ namespace Host {
 
         public static int Main(string[] args) {
             StartGame(args.Length > 0 ? args[0] : "Driver", args.Length > 1 ? args[1] : "Default", args.Length > 2 ? args[2] : "");
+            // The first frame, which the engine runs at once: the host's own boat and the view are there.
+            Runner.Step();
             string line;
             while ((line = Console.ReadLine()) != null) {
                 string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);

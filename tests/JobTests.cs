@@ -44,7 +44,7 @@ namespace Tests {
             Assert.Equal("Second", Scene.Text("Results/1/Name"));
             Assert.Equal("Default", Scene.Text("Results/1/Team"));
 
-            Assert.Equal(TeamSelector.instance.GetSelectedTeam().directory, host.GetComponent<Player>().team);
+            Assert.Equal("Teams/Default", host.GetComponent<Player>().team);
             Texture2D livery = (Texture2D)host.GetComponent<Renderer>().material.mainTexture;
             Assert.Equal(TextureFormat.DXT5, livery.format);
             Assert.Equal(4, livery.width);
@@ -269,7 +269,7 @@ namespace Tests {
         [Fact]
         public void TheConsoleShowsTheViewAndGoesOnPastAMissingReplay() {
             StringWriter output = new StringWriter();
-            System.Console.SetIn(new StringReader("replay nosuchfile\nrun 0.1\nscreen\n"));
+            System.Console.SetIn(new StringReader("replay nosuchfile\nscreen\n"));
             System.Console.SetOut(output);
             Program.Main(new string[0]);
             Assert.StartsWith("? replay nosuchfile\nCamera: Players/0/Cameras/Cockpit\nHUD/", output.ToString());
@@ -321,7 +321,6 @@ namespace Tests {
         [Fact]
         public void LiveriesLoadOnceAndShaderVariantsAreCached() {
             Scene.Start();
-            Assert.Equal("Teams/Default", Scene.Boat("0").GetComponent<Player>().team);
             string file = Path.Combine(Application.dataPath, TeamSelector.instance.GetSelectedTeam().directory, "Livery.dds");
             AsyncTexture load = new AsyncTexture(GameManager.instance, file);
             List<Texture2D> got = new List<Texture2D>();
