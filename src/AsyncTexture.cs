@@ -39,8 +39,12 @@ public class AsyncTexture {
         _running = true;
         _callbacks.Enqueue(callback);
 
-        _resultTexture = LoadTextureDXT(File.ReadAllBytes(_filePath),
-                                                        TextureFormat.DXT5);
+        try {
+            _resultTexture = LoadTextureDXT(File.ReadAllBytes(_filePath),
+                                                            TextureFormat.DXT5);
+        } finally {
+            _running = false;
+        }
         while (_callbacks.Count > 0) {
             _callbacks.Dequeue()(_resultTexture);
         }

@@ -129,15 +129,26 @@ namespace Tests {
             Assert.Equal(Scene.Boat("0").GetComponent<NetworkIdentity>().netId, received[0].netId);
 
             GameObject second = Scene.Boat("1");
+            NetworkInstanceId secondId = second.GetComponent<NetworkIdentity>().netId;
             Vector3 start = second.transform.position;
             client.Send(RalbeNixMessageType.BoatSync, new RalbeNixMessage {
-                netId = second.GetComponent<NetworkIdentity>().netId,
+                netId = secondId,
                 position = start + new Vector3(0, 0, 20),
                 rotation = Quaternion.identity,
-                velocity = new Vector3(0, 0, 10)
+                velocity = new Vector3(0, 0, 10),
+                angularVelocity = new Vector3(0, 1, 0)
             });
             Runner.Run(0.5f);
             Assert.True(second.transform.position.z > start.z + 10);
+            Assert.InRange(Quaternion.Angle(Quaternion.identity, second.GetComponent<Hydroplane>().syncMessage.rotation), 25f, 30f);
+
+            RaceManager.instance.ChangeSession(SessionTypes.Qualifying);
+            Runner.Step();
+            StringWriter errors = new StringWriter();
+            System.Console.SetError(errors);
+            client.Send(RalbeNixMessageType.BoatSync, new RalbeNixMessage { netId = secondId });
+            Runner.Step();
+            Assert.Equal("", errors.ToString());
         }
 
         [Fact]

@@ -39,7 +39,9 @@ namespace RalbeNix {
             RalbeNixMessage syncMsg = netMsg.ReadMessage<RalbeNixMessage>();
 
             GameObject ship = ClientScene.FindLocalObject(syncMsg.netId);
-            ship.GetComponent<Hydroplane>().SyncClient(syncMsg);
+            if (ship != null) {
+                ship.GetComponent<Hydroplane>().SyncClient(syncMsg);
+            }
         }
 
         void UNetVersion() { }

@@ -101,7 +101,10 @@ namespace RalbeNix
             if (TargetObject == null)
             {
                 if (currentPlayers != null && currentPlayers.transform.childCount > 0)
+                {
+                    PlayerIndex = 0;
                     SetTargetObject(currentPlayers.transform.GetChild(0).gameObject);
+                }
                 else if (GetActiveCamera() == null)
                 {
                     NextTVGroup();
@@ -244,7 +247,7 @@ namespace RalbeNix
                 else if(!IsTVGroup)
                 {
                     // Switching boats keeps the same viewpoint by picking the new boat's camera
-                    // with the same name as the current one.
+                    // with the same name as the current one, else its first camera.
                     for(int i = 0; i < cameras.Count; i++)
                     {
                         GameObject camera = cameras[i];
@@ -254,6 +257,11 @@ namespace RalbeNix
                             PlayerCameraIndex = i;
                             break;
                         }
+                    }
+                    if (currentCamera.transform.parent != cc)
+                    {
+                        SetCamera(cameras[0]);
+                        PlayerCameraIndex = 0;
                     }
                 }
                 else
@@ -437,6 +445,10 @@ namespace RalbeNix
         /// </summary>
         void PrevTarget()
         {
+            if (currentPlayers == null || currentPlayers.transform.childCount == 0)
+            {
+                return;
+            }
             if (PlayerIndex - 1 < 0)
             {
                 PlayerIndex = currentPlayers.transform.childCount - 1;
@@ -450,6 +462,10 @@ namespace RalbeNix
 
         void NextTarget()
         {
+            if (currentPlayers == null || currentPlayers.transform.childCount == 0)
+            {
+                return;
+            }
             if (PlayerIndex + 1 >= currentPlayers.transform.childCount)
             {
                 PlayerIndex = 0;

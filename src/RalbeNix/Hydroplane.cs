@@ -173,7 +173,7 @@ public class Hydroplane : NetworkBehaviour
 			Vector3 posDelta = (syncMessage.velocity * (float) _simTime) + (0.5f * syncMessage.acceleration * (float) (_simTime * _simTime));
 			Vector3 rotDelta = (syncMessage.angularVelocity * (float) _simTime) + (0.5f * syncMessage.angularAcceleration * (float) (_simTime * _simTime));
 
-			syncMessage.rotation = syncMessage.rotation * Quaternion.Euler(rotDelta);
+			syncMessage.rotation = syncMessage.rotation * Quaternion.Euler(rotDelta * Mathf.Rad2Deg);
 			syncMessage.position += posDelta;
 
 			_angleError = Mathf.Abs(Quaternion.Angle(rb.rotation, syncMessage.rotation));

@@ -23,7 +23,7 @@ namespace RalbeNix
 		/// </summary>
 		void OnTriggerEnter(Collider other)
 		{
-			if(cameraGroup && other.gameObject.tag == "Hull" && other.gameObject.transform.parent == cameraGroup.target.transform)
+			if(cameraGroup && cameraGroup.target && other.gameObject.tag == "Hull" && other.gameObject.transform.parent == cameraGroup.target.transform)
 			{
 				cameraGroup.EnableCamera(camera);
 			}

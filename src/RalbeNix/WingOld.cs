@@ -39,8 +39,8 @@ namespace RalbeNix {
             }
         }
 
-        // Update is called once per frame
-        void Update() {
+        // Forces go in once per physics step
+        void FixedUpdate() {
             if (water) {
                 if (transform.TransformPoint(bounds.center).y < 0) {
                     rho = rhoWater;
