@@ -144,10 +144,12 @@ namespace Tests {
 
             RaceManager.instance.ChangeSession(SessionTypes.Qualifying);
             Runner.Step();
+            TextWriter stderr = System.Console.Error;
             StringWriter errors = new StringWriter();
             System.Console.SetError(errors);
             client.Send(RalbeNixMessageType.BoatSync, new RalbeNixMessage { netId = secondId });
             Runner.Step();
+            System.Console.SetError(stderr);
             Assert.Equal("", errors.ToString());
         }
 
