@@ -9,11 +9,11 @@ namespace RalbeNix {
         }
 
         public override void OnStartClient() {
-            NetworkClient.allClients[0].RegisterHandler((short)RalbeNixMessageType.BoatSync, OnClientReceiveBoatSync);
+            NetworkClient.allClients[0].RegisterHandler(RalbeNixMessageType.BoatSync, OnClientReceiveBoatSync);
         }
 
         public override void OnStartServer() {
-            NetworkServer.RegisterHandler((short)RalbeNixMessageType.BoatSync, OnServerReceivedBoatSync);
+            NetworkServer.RegisterHandler(RalbeNixMessageType.BoatSync, OnServerReceivedBoatSync);
         }
 
         void OnServerReceivedBoatSync(NetworkMessage netMsg) {
@@ -21,7 +21,7 @@ namespace RalbeNix {
 
             foreach (NetworkConnection connection in NetworkServer.connections) {
                 if (connection != null && connection.connectionId != netMsg.conn.connectionId) {
-                    connection.SendByChannel((short)RalbeNixMessageType.BoatSync, syncMsg, Channels.DefaultUnreliable);
+                    connection.SendByChannel(RalbeNixMessageType.BoatSync, syncMsg, Channels.DefaultUnreliable);
                 }
             }
 

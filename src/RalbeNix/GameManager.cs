@@ -56,7 +56,7 @@ namespace RalbeNix {
         }
 
         public override void OnStartServer() {
-            NetworkServer.RegisterHandler((short)RalbeNixMessageType.AdminRequest, OnServerReceivedAdminRequest);
+            NetworkServer.RegisterHandler(RalbeNixMessageType.AdminRequest, OnServerReceivedAdminRequest);
 
             isServer = true;
             if (startServer != null) {
@@ -111,7 +111,7 @@ namespace RalbeNix {
         public override void OnClientConnect(NetworkConnection conn) {
             base.OnClientConnect(conn);
 
-            conn.RegisterHandler((short)RalbeNixMessageType.AdminReply, OnClientReceivedAdminReply);
+            conn.RegisterHandler(RalbeNixMessageType.AdminReply, OnClientReceivedAdminReply);
             clientConn = conn;
             isClient = true;
 
@@ -140,7 +140,7 @@ namespace RalbeNix {
             AdminRequest req = new AdminRequest();
             req.password = password;
 
-            client.Send((short)RalbeNixMessageType.AdminRequest, req);
+            client.Send(RalbeNixMessageType.AdminRequest, req);
         }
 
         void OnServerReceivedAdminRequest(NetworkMessage netMsg) {
@@ -154,7 +154,7 @@ namespace RalbeNix {
                 admins[netMsg.conn.connectionId] = netMsg.conn;
             }
 
-            netMsg.conn.Send((short)RalbeNixMessageType.AdminReply, reply);
+            netMsg.conn.Send(RalbeNixMessageType.AdminReply, reply);
         }
 
         void OnClientReceivedAdminReply(NetworkMessage netMsg) {
