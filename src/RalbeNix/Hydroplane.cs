@@ -313,7 +313,7 @@ public class Hydroplane : NetworkBehaviour
 			// Receivers average this round trip time with their own.
 			syncMessage.time = NetworkManager.singleton.client.GetRTT();
 
-			NetworkClient.allClients[0].SendByChannel(RalbeNixMessageType.BoatSync, syncMessage, 1);
+			NetworkClient.allClients[0].SendByChannel(RalbeNixMessageType.BoatSync, syncMessage, Channels.DefaultUnreliable);
 			syncTime = Time.time;
 		}
 	}
