@@ -43,10 +43,5 @@ namespace RalbeNix {
                 ship.GetComponent<Hydroplane>().SyncClient(syncMsg);
             }
         }
-
-        void UNetVersion() { }
-
-        public override bool OnSerialize(NetworkWriter writer, bool forceAll) { return false; }
-        public override void OnDeserialize(NetworkReader reader, bool initialState) { }
     }
 }

@@ -59,8 +59,6 @@ namespace UnityEngine.Networking {
         public virtual void OnStartServer() { }
         public virtual void OnStartClient() { }
         public virtual void OnStartLocalPlayer() { }
-        public virtual bool OnSerialize(NetworkWriter writer, bool initialState) { return false; }
-        public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
 
         internal FieldInfo[] SyncVars() {
             FieldInfo[] fields;
