@@ -18,7 +18,7 @@ namespace RalbeNix.RaceSystem {
         public static RaceManager instance;
         public GameObject uiResults;
 
-        public double sessionTime = 00000000000f;
+        public double sessionTime = 0;
         public SessionTypes currentSession = SessionTypes.Practice;
         public SessionStates sessionStatus = SessionStates.Milling;
         public int lapsComplete = 0;

@@ -9,7 +9,7 @@ namespace RalbeNix.RaceSystem {
         public SessionTypes type = SessionTypes.Practice;
         public SessionStates status = SessionStates.Milling;
         public string name;
-        public double time = 00000000000f;
+        public double time = 0;
         public int laps;
     }
 }
