@@ -60,12 +60,6 @@ namespace RalbeNix {
             var velocity = rb.GetPointVelocity(transform.position);
 
             var vel = transform.InverseTransformDirection(velocity);
-            float vx = -vel.z;
-            float vy = vel.y;
-            float vz = vel.x;
-
-            var airspeed = vy;
-
             var liftDirection = transform.up;
 
             var cp = transform.TransformPoint(bounds.center.x - bounds.extents.x, 0, bounds.center.z - bounds.extents.z);
@@ -75,8 +69,6 @@ namespace RalbeNix {
             var cs = transform.TransformPoint(bounds.center.x + bounds.extents.x, 0, bounds.center.z + bounds.extents.z);
 
             chordLine = (cp + (cq - cp) * 0.5f) - (cr + (cs - cr) * 0.5f);
-
-            var chord = chordLine.magnitude;
 
             chordLine.Normalize();
 
@@ -129,12 +121,6 @@ namespace RalbeNix {
             var velocity = rb.GetPointVelocity(transform.position);
 
             var vel = transform.InverseTransformDirection(velocity);
-            float vx = vel.z;
-            float vy = -vel.y;
-            float vz = vel.x;
-
-            var airspeed = vx;
-
             var liftDirection = transform.right;
 
             var cp = transform.TransformPoint(0, bounds.center.y - bounds.extents.y, bounds.center.z - bounds.extents.z);
@@ -144,8 +130,6 @@ namespace RalbeNix {
             var cs = transform.TransformPoint(0, bounds.center.y + bounds.extents.y, bounds.center.z + bounds.extents.z);
 
             chordLine = (cp + (cq - cp) * 0.5f) - (cr + (cs - cr) * 0.5f);
-
-            var chord = chordLine.magnitude;
 
             chordLine.Normalize();
 
@@ -185,7 +169,7 @@ namespace RalbeNix {
             liftForce.Normalize();
             liftForce *= lift;
 
-            var drag = Cd.Evaluate(angleOfAttack) * area * 0.5f * rho * velocity.sqrMagnitude; ;
+            var drag = Cd.Evaluate(angleOfAttack) * area * 0.5f * rho * velocity.sqrMagnitude;
             var dragForce = -rb.velocity;
             dragForce.Normalize();
             dragForce *= drag;
