@@ -88,14 +88,14 @@ namespace RalbeNix {
             angleOfAttack = Mathf.Acos(angleOfAttack);
             angleOfAttack *= Mathf.Rad2Deg;
 
-            var temp = Vector3.Cross(chordLine, (otherACLine - aerodynamicCenter).normalized);
-            temp.Normalize();
+            var normal = Vector3.Cross(chordLine, (otherACLine - aerodynamicCenter).normalized);
+            normal.Normalize();
 
             if (transform.localScale.x < 0) {
-                temp = -temp;
+                normal = -normal;
             }
 
-            var orientation = Vector3.Dot(temp, velocity.normalized);
+            var orientation = Vector3.Dot(normal, velocity.normalized);
 
             if (orientation < 0) {
                 angleOfAttack = -angleOfAttack;
@@ -149,14 +149,14 @@ namespace RalbeNix {
             angleOfAttack = Mathf.Acos(angleOfAttack);
             angleOfAttack *= Mathf.Rad2Deg;
 
-            var temp = Vector3.Cross(chordLine, (otherACLine - aerodynamicCenter).normalized);
-            temp.Normalize();
+            var normal = Vector3.Cross(chordLine, (otherACLine - aerodynamicCenter).normalized);
+            normal.Normalize();
 
             if (transform.localScale.x < 0) {
-                temp = -temp;
+                normal = -normal;
             }
 
-            var orientation = Vector3.Dot(temp, velocity.normalized);
+            var orientation = Vector3.Dot(normal, velocity.normalized);
 
             if (orientation < 0) {
                 angleOfAttack = -angleOfAttack;
