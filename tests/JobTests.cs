@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Tests {
     /// <summary>
-    /// One test for each job in JOBS.md, run as host/ runs the game.
+    /// One test for each of the game's jobs, run as host/ runs the game.
     /// </summary>
     public class JobTests {
         static float Number(string text) { return float.Parse(text.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture); }

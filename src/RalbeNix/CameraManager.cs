@@ -209,7 +209,7 @@ namespace RalbeNix
             }
         }
 
-        //Allows you to manually set the 'Target' Vehiclephysicscode here
+        //Allows you to manually set the 'Target' boat here
         public void SetTargetObject(GameObject target)
         {
             TargetObject = target;
