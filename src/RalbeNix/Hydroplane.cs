@@ -236,10 +236,10 @@ public class Hydroplane : NetworkBehaviour
 		float speed = rb.velocity.magnitude * 2.2369363f;
 
 		// Water surface height under the propeller at the current time.
-		float distanceBelow = water.GetHeightAt(_propeller.position.x, _propeller.position.z, Time.time);
+		float waterHeight = water.GetHeightAt(_propeller.position.x, _propeller.position.z, Time.time);
 
 		// We only want to apply the force at position if the propeller is underwater
-		if (_propeller.position.y - engine.propDiameter / 2 <= distanceBelow)
+		if (_propeller.position.y - engine.propDiameter / 2 <= waterHeight)
 		{
 			// Applied only when the bottom of the propeller disc is at or below that surface.
 			rb.AddForceAtPosition(-_propeller.forward * engine.outputForce, _propeller.position);
